@@ -25,7 +25,7 @@ namespace ET
 			cp.ReferencedAssemblies.Add("System.Data.dll");
 			cp.ReferencedAssemblies.Add("System.Drawing.dll");
 			cp.ReferencedAssemblies.Add("System.Windows.Forms.dll");
-			cp.ReferencedAssemblies.Add("System.XML.dll");
+			cp.ReferencedAssemblies.Add("System.Xml.dll");
 			cp.ReferencedAssemblies.Add("System.Web.dll");
 			cp.ReferencedAssemblies.Add("System.Web.Services.dll");
 

@@ -145,10 +145,9 @@ namespace ET
 						try
 						{
 							lport = UInt16.Parse(s.Substring(pos+1, s.IndexOf(" ", pos) - pos - 1));
-							// Application rules are applied only to ports that are not already in
-							// ba, TrustPort or BlacklistPort; ports already listed are carried
-							// over as they are.
-							if (!Form1.ba[lport] && !Form1.TrustPort[lport] && !Form1.BlacklistPort[lport])
+							// Application rules decide every port that is not in ba; the ports in
+							// ba are carried over as they are.
+							if (!Form1.ba[lport])
 							{
 								id = s.Substring(72, s.Length-72);
 								pr = Process.GetProcessById((int)UInt32.Parse(id));

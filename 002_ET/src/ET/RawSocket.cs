@@ -433,8 +433,15 @@ namespace ET
 			if (this.m_socket != null)
 			{
 				// After this the pending callback fails in EndReceive, the exception is swallowed,
-				// and no new receive is started.
-				this.m_socket.Shutdown(SocketShutdown.Both);
+				// and no new receive is started. A raw socket is not connected, so its shutdown
+				// can fail; the socket is closed all the same.
+				try
+				{
+					this.m_socket.Shutdown(SocketShutdown.Both);
+				}
+				catch
+				{
+				}
 				this.m_socket.Close();
 				this.m_socket = null;
 			}

@@ -173,6 +173,7 @@ namespace ET
 				dr.AlertLevel=AL;
 				dr.AttackPort=Aport;
 				dr.RecordDate=DateTime.Now;
+				abDataSet1.BadMemberTable.Rows.Add(dr);
 				return true;
 			}
 			catch
