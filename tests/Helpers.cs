@@ -17,7 +17,7 @@ namespace ET.Tests
 
 		public static string NewFolder()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "ET-" + Guid.NewGuid().ToString("N"));
+			string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work/" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			foreach (string name in new string[] {"Rulesdb.xml", "ABdb.xml"})
 				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), Path.Combine(dir, name));
