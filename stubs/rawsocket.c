@@ -11,7 +11,7 @@ int socket(int domain, int type, int protocol)
 	static int (*real)(int, int, int);
 	if (!real)
 		real = dlsym(RTLD_NEXT, "socket");
-	if (domain == AF_INET && (type & 0xff) == SOCK_RAW && (protocol == IPPROTO_IP || protocol == IPPROTO_IPIP))
+	if (domain == AF_INET && (type & 0xff) == SOCK_RAW && protocol == IPPROTO_IP)
 		protocol = IPPROTO_TCP;
 	return real(domain, type, protocol);
 }

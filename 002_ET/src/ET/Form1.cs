@@ -85,8 +85,9 @@ namespace ET
 				ListView lv = (ListView)c;
 				lv.View = View.Details;
 				lv.FullRowSelect = true;
-				foreach (string column in text.Split(' '))
-					lv.Columns.Add(column, 120, HorizontalAlignment.Left);
+				string[] columns = text.Split(' ');
+				foreach (string column in columns)
+					lv.Columns.Add(column, (width - 4) / columns.Length, HorizontalAlignment.Left);
 			}
 			else
 				c.Text = text;
