@@ -19,6 +19,7 @@ namespace ETS
 			Uri url = new Uri(ConfigurationManager.OpenExeConfiguration(typeof(RulesTableAccess).Assembly.Location).AppSettings.Settings["ETS"].Value);
 			RulesTableAccess rta = new RulesTableAccess();
 			rta.FillData();
+			// keeps the served object past the default five idle minutes
 			LifetimeServices.LeaseTime = TimeSpan.FromDays(3650);
 			ChannelServices.RegisterChannel(new HttpChannel(url.Port), false);
 			RemotingServices.Marshal(rta, url.AbsolutePath.Substring(1));
