@@ -78,8 +78,8 @@ namespace ET.Tests
 				rec.Log(9, 80, true, "攻击");
 				Helpers.WaitForReports(ets, Math.Max(i - 2, 0));
 			}
-			Assert.Equal(1, ets.GetOneBadmember(3).AlertLevel);
-			Assert.Equal(2, ets.GetOneBadmember(4).AlertLevel);
+			Assert.Equal(3, ets.abDataSet1.BadMemberTable.Select("AlertLevel = 1").Length);
+			Assert.Equal(1, ets.abDataSet1.BadMemberTable.Select("AlertLevel = 2").Length);
 
 			Record saved = new Record();
 			Assert.Equal(2, saved.al.Count);
