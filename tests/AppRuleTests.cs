@@ -47,18 +47,11 @@ namespace ET.Tests
 			return new ProcessList();
 		}
 
-		private static TcpListener Listen()
-		{
-			TcpListener listener = new TcpListener(Dns.Resolve(Dns.GetHostName()).AddressList[0], 0);
-			listener.Start();
-			return listener;
-		}
-
 		[Fact]
 		public void LookupFindsThePortOwner()
 		{
 			ProcessList pl = NetstatOnPath();
-			TcpListener listener = Listen();
+			TcpListener listener = Helpers.Listen();
 			pl.Lookup(((IPEndPoint)listener.LocalEndpoint).Port.ToString());
 			listener.Stop();
 			Process self = Process.GetCurrentProcess();
@@ -71,7 +64,7 @@ namespace ET.Tests
 		{
 			Helpers.NewFolder();
 			ProcessList pl = NetstatOnPath();
-			TcpListener listener = Listen();
+			TcpListener listener = Helpers.Listen();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			string self = Process.GetCurrentProcess().MainModule.FileName.ToLower();
 			Form1.ar = new AppRule();

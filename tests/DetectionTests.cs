@@ -42,16 +42,14 @@ namespace ET.Tests
 		{
 			Helpers.NewFolder();
 			rc = new RuleCheck();
-			IPAddress host = Dns.Resolve(Dns.GetHostName()).AddressList[0];
-			TcpListener listener = new TcpListener(host, 0);
-			listener.Start();
+			TcpListener listener = Helpers.Listen();
 			port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			RawSocket rs = new RawSocket();
 			rs.PacketArrival += new RawSocket.PacketArrivedEventHandler(Arrived);
 			rs.Start();
 
 			TcpClient client = new TcpClient();
-			client.Connect(host, port);
+			client.Connect(((IPEndPoint)listener.LocalEndpoint).Address, port);
 			byte[] request = Encoding.ASCII.GetBytes("GET /scripts/cmd.exe HTTP/1.0\r\n\r\n");
 			client.GetStream().Write(request, 0, request.Length);
 			for (int i = 0; i < 50 && !events.Contains("WEB-IIS cmd.exe 访问"); i++)

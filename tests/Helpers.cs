@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -46,6 +48,14 @@ namespace ET.Tests
 				if (c is ListView && n++ == index)
 					return (ListView)c;
 			return null;
+		}
+
+		//在本机地址（RawSocket 与 ProcessList 所用的地址）上监听
+		public static TcpListener Listen()
+		{
+			TcpListener listener = new TcpListener(Dns.Resolve(Dns.GetHostName()).AddressList[0], 0);
+			listener.Start();
+			return listener;
 		}
 
 		//等到 ETS 端收到 count 条报告
