@@ -52,11 +52,17 @@ namespace ET.Tests
 		{
 			ProcessList pl = NetstatOnPath();
 			TcpListener listener = Helpers.Listen();
-			pl.Lookup(((IPEndPoint)listener.LocalEndpoint).Port.ToString());
+			string port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+			pl.Lookup(port);
 			listener.Stop();
 			Process self = Process.GetCurrentProcess();
 			Assert.Equal(self.Id.ToString(), pl.PID);
 			Assert.Equal(self.MainModule.FileName.ToLower(), pl.ProcessName);
+
+			//无人监听的端口不沿用上一次的结果
+			pl.Lookup(port);
+			Assert.Null(pl.PID);
+			Assert.Null(pl.ProcessName);
 		}
 
 		[Fact]

@@ -33,8 +33,12 @@ namespace ET.Tests
 
 		private void Arrived(RawSocket.PacketArrivedEventArgs e)
 		{
-			if (e.DestinationPort == port)
-				events.Add(rc.Check(e));
+			if (e.DestinationPort != port)
+				return;
+			events.Add(rc.Check(e));
+			//处理程序抛出的异常不会停止接收
+			if (events.Count == 1)
+				throw new InvalidOperationException();
 		}
 
 		[Fact]
@@ -73,7 +77,7 @@ namespace ET.Tests
 			rec.Log(7, 80, false, "触发");
 			for (int i = 1; i <= 6; i++)
 			{
-				rec.Log(9, 80, true, "攻击");
+				rec.Log(9, 443, true, "攻击");
 				Helpers.WaitForReports(ets, Math.Max(i - 2, 0));
 			}
 			Assert.Equal(3, ets.abDataSet1.BadMemberTable.Select("AlertLevel = 1").Length);
@@ -82,6 +86,8 @@ namespace ET.Tests
 			Record saved = new Record();
 			Assert.Equal(2, saved.al.Count);
 			Assert.Equal(2UL, ((BlackList)saved.al[0]).times);
+			Assert.Equal(80, ((BlackList)saved.al[0]).port);
+			Assert.Equal("触发", ((BlackList)saved.al[0]).evnt);
 			Assert.Equal(6000UL, ((BlackList)saved.al[1]).times);
 		}
 

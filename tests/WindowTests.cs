@@ -27,7 +27,9 @@ namespace ET.Tests
 			Assert.Contains("_Total", pm.GetInstance("Processor"));
 			Assert.Contains("% Processor Time", pm.IGetCounter("Processor", "_Total"));
 			Assert.Contains("% Processor Time", pm.CGetCounter("Processor"));
+			int first = pm.Creat_Counter("Memory", "", "Available Bytes");
 			int id = pm.Creat_Counter("Processor", "_Total", "% Processor Time");
+			pm.Unload_Counter(first);
 			pm.Get_Value(id);
 			System.Threading.Thread.Sleep(200);
 			float value = pm.Get_Value(id);

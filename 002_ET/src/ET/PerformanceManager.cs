@@ -79,7 +79,9 @@ namespace ET
 
 		public void Unload_Counter(int id)
 		{
-			al.RemoveAt(id);
+			//留下空位，其他计数器的 id 不变
+			((PerformanceCounter)al[id]).Dispose();
+			al[id]=null;
 		}
 	}
 }

@@ -56,6 +56,7 @@ namespace ET
 		//针对指定的端口查找PID
 		public void Lookup(string lport)
 		{
+			id = name = ver = des = null;
 			try
 			{
 				p.Start();
@@ -97,8 +98,7 @@ namespace ET
 				ct++;
 			}
 
-			// If no line matched, id keeps its previous value, so name, version and description
-			// can refer to an earlier lookup.
+			// If no line matched, id and the values below stay empty.
 			try
 			{
 				Process sa = Process.GetProcessById((int)UInt32.Parse(id));

@@ -154,11 +154,11 @@ namespace ET
 
 			e.Protocol = buf[9];
 
-			if (e.Protocol == 6)
+			if (e.Protocol == 6 && len >= 44)
 			{
 				// Offset 40 is the start of the payload when both the IP and TCP headers are 20
 				// bytes long, so the first four bytes show whether this is an HTTP request or
-				// response.
+				// response; a shorter packet has no such bytes of its own in the buffer.
 				string sa = System.Text.Encoding.Default.GetString(buf, 40, 4);
 				if (sa == "HTTP" || sa == "GET " || sa == "POST")
 				{
@@ -415,8 +415,15 @@ namespace ET
 			{
 				int result = m_socket.EndReceive(ar);
 				
-				//receive the data and raise the packet arrived event
-				Receive(m_receive_buf_bytes, result);
+				//receive the data and raise the packet arrived event; a handler's exception
+				//does not stop the reception
+				try
+				{
+					Receive(m_receive_buf_bytes, result);
+				}
+				catch
+				{
+				}
 				
 				if (m_KeepRunning)
 				{

@@ -54,10 +54,14 @@ namespace ET
 
 					al.Add(b);
 				}
-				sr.Close();
 			}
 			catch
 			{
+			}
+			finally
+			{
+				if (sr != null)
+					sr.Close();
 			}
 		}
 
@@ -88,40 +92,36 @@ namespace ET
 							AddBlacklistIp(((BlackList)(al[i])).ip);
 							if (((BlackList)(al[i])).times >= 12000)
 							{
-								// lvl is a shared field read later by the thread, so a later call
-								// can change it before that thread reads it.
 								lvl = 4;		//告警级别
 								trd = new Thread(new ParameterizedThreadStart(AddETS));
-								trd.Start(al[i]);
+								trd.Start(new object[] {al[i], lvl});
 							}
 							else if (((BlackList)(al[i])).times >= 9000)
 							{
 								lvl = 3;
 								trd = new Thread(new ParameterizedThreadStart(AddETS));
-								trd.Start(al[i]);
+								trd.Start(new object[] {al[i], lvl});
 							}
 							else if (((BlackList)(al[i])).times >= 6000)
 							{
 								lvl = 2;
 								trd = new Thread(new ParameterizedThreadStart(AddETS));
-								trd.Start(al[i]);
+								trd.Start(new object[] {al[i], lvl});
 							}
 							else 
 							{
 								lvl = 1;
 								trd = new Thread(new ParameterizedThreadStart(AddETS));
-								trd.Start(al[i]);
+								trd.Start(new object[] {al[i], lvl});
 							}
 						}
 						found = true;
 					}
 					sw.WriteLine(((BlackList)(al[i])).ip.ToString());
-					// Every entry is written with the current call's port, event and time, not its
-					// own stored values.
-					sw.WriteLine(Port.ToString());
-					sw.WriteLine(evnt);
+					sw.WriteLine(((BlackList)(al[i])).port.ToString());
+					sw.WriteLine(((BlackList)(al[i])).evnt);
 					sw.WriteLine(((BlackList)(al[i])).times.ToString());
-					sw.WriteLine(DateTime.Now.ToString());
+					sw.WriteLine(((BlackList)(al[i])).date);
 				}
 				if (!found)	//添加新记录
 				{
@@ -155,8 +155,9 @@ namespace ET
 		{
 			try
 			{
-				BlackList b = (BlackList)state;
-				Form1.ets.AddBadMem(Form1.id, Convert(b.ip), b.evnt, b.date, lvl, b.port);
+				//state 是记录与它的告警级别
+				BlackList b = (BlackList)((object[])state)[0];
+				Form1.ets.AddBadMem(Form1.id, Convert(b.ip), b.evnt, b.date, (int)((object[])state)[1], b.port);
 			}
 			catch
 			{
