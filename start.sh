@@ -8,7 +8,7 @@ if [ "$1" = ets ]; then
 	dotnet build stubs/ETS/ETS.csproj -v q -nologo || exit 1
 	cd stubs/ETS/bin/Debug/net48 && exec mono ETS.exe
 fi
-dotnet build 002_ET/ET.csproj -v q -nologo || exit 1
-cd 002_ET/bin/Debug/net48
+dotnet build ET/ET.csproj -v q -nologo || exit 1
+cd ET/bin/Debug/net48
 export LD_PRELOAD="$PWD/librawsocket.so"
 if [ -n "$DISPLAY" ]; then exec mono ET.exe; else exec xvfb-run -a mono ET.exe; fi
