@@ -30,9 +30,8 @@ namespace ET
 		}
 		public string[] GetInstance(string Categoryname)
 		{
-			PerformanceCounterCategory pcc=new PerformanceCounterCategory(Categoryname); //找出所有performance counter categorys@筆讯
-			string[] Instancename=pcc.GetInstanceNames(); //取出ΩuName
-			return Instancename;
+			PerformanceCounterCategory pcc=new PerformanceCounterCategory(Categoryname); //找出指定的performance counter category
+			return pcc.GetInstanceNames(); //取出所有instance名稱
 		}
 
 		public string[] IGetCounter(string Categoryname,string Instancename)
@@ -56,7 +55,7 @@ namespace ET
 			int i=0;
 			PerformanceCounter [] p=pcc.GetCounters();
 			Countername=new string[p.Length];
-			foreach(PerformanceCounter pp in pcc.GetCounters())
+			foreach(PerformanceCounter pp in p)
 			{
 				Countername[i++]=pp.CounterName;
 			}
@@ -72,9 +71,7 @@ namespace ET
 
 		public float Get_Value(int id)
 		{
-			PerformanceCounter pcc=(PerformanceCounter)al[id];
-			
-			return(pcc.NextValue());
+			return(((PerformanceCounter)al[id]).NextValue());
 		}
 
 		public void Unload_Counter(int id)

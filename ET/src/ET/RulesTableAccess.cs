@@ -96,8 +96,7 @@ namespace ET
 			DataRow dr=rulesDataSet1.EventTable.FindByid(id+1);
 			if(!dr.IsNull("event"))
 			{
-			string str=dr["event"].ToString();
-			return str;
+			return dr["event"].ToString();
 			}
 			else
 				return null;
@@ -107,8 +106,7 @@ namespace ET
 			DataRow dr=rulesDataSet1.SignatureTable.FindByid(id+1);
 			if(!dr.IsNull("signature"))
 			{
-			string str=dr["signature"].ToString();
-			return str;
+			return dr["signature"].ToString();
 			}
 			else
 				return null;
@@ -116,11 +114,9 @@ namespace ET
 		public Byte GetOneCatalog(int id)
 		{
 			DataRow dr=rulesDataSet1.SignatureTable.FindByid(id+1);
-			byte str=0;
 			if(!dr.IsNull("catalog"))
 			{
-				str=byte.Parse(dr["catalog"].ToString());
-				return str;
+				return byte.Parse(dr["catalog"].ToString());
 			}
 			return 255;
 		}
@@ -129,8 +125,7 @@ namespace ET
 			DataRow dr=rulesDataSet1.PayloadTable.FindByid(id+1);
 			if(!dr.IsNull("payload"))
 			{
-			string str=dr["payload"].ToString();
-			return str;
+			return dr["payload"].ToString();
 			}
 			else
 				return null;
@@ -140,8 +135,7 @@ namespace ET
 			DataRow dr=rulesDataSet1.EvalTable.FindByid(id+1);
 			if(!dr.IsNull("evalcontext"))
 			{
-			string str=dr["evalcontext"].ToString();
-			return str;
+			return dr["evalcontext"].ToString();
 			}
 			else
 				return null;
