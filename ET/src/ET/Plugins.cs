@@ -4,18 +4,17 @@ public class Plugins {
 public Plugins() {
 }
 public bool Counter(object[,] parameter) {
-object[,] _p0=parameter;
 // GetUpperBound is inclusive, so +1 gives each dimension's length; assumes the array starts at
 // index zero.
-double[,] _xdimZ = new double[_p0.GetUpperBound(0)+1, _p0.GetUpperBound(1)+1];
-for (int _i0=0; _i0<_p0.GetUpperBound(0)+1; _i0++) {
-	for (int _i1=0; _i1<_p0.GetUpperBound(1)+1; _i1++) {
+double[,] _values = new double[parameter.GetUpperBound(0)+1, parameter.GetUpperBound(1)+1];
+for (int _i0=0; _i0<parameter.GetUpperBound(0)+1; _i0++) {
+	for (int _i1=0; _i1<parameter.GetUpperBound(1)+1; _i1++) {
 		// Throws if any cell is null or not numeric text; only [0,0] is displayed.
-		_xdimZ[_i0, _i1] = double.Parse(_p0[_i0, _i1].ToString());
+		_values[_i0, _i1] = double.Parse(parameter[_i0, _i1].ToString());
 	}
 }
 // The int cast truncates: 37.9 shows as 37%.
-System.Windows.Forms.MessageBox.Show("CPU使用率："+((int)_xdimZ[0,0]).ToString()+"%","ET插件示例");
+System.Windows.Forms.MessageBox.Show("CPU使用率："+((int)_values[0,0]).ToString()+"%","ET插件示例");
 return true;
 }}
 #line default

@@ -82,8 +82,8 @@ namespace ET
 					{
 						// Reads the text between the first colon and the next space, which is the
 						// local port of that line.
-						string rport = s.Substring(pos+1, s.IndexOf(" ", pos) - pos - 1);
-						if (rport == lport)
+						string port = s.Substring(pos+1, s.IndexOf(" ", pos) - pos - 1);
+						if (port == lport)
 						{
 							// Takes everything from column 72 to the end as the PID; this relies
 							// on netstat's fixed column layout.
@@ -101,10 +101,10 @@ namespace ET
 			// If no line matched, id and the values below stay empty.
 			try
 			{
-				Process sa = Process.GetProcessById((int)UInt32.Parse(id));
-				name = sa.MainModule.FileName.ToLower();
-				ver = sa.MainModule.FileVersionInfo.FileVersion;
-				des = sa.MainModule.FileVersionInfo.ProductName;
+				Process owner = Process.GetProcessById((int)UInt32.Parse(id));
+				name = owner.MainModule.FileName.ToLower();
+				ver = owner.MainModule.FileVersionInfo.FileVersion;
+				des = owner.MainModule.FileVersionInfo.ProductName;
 
 			}
 			catch

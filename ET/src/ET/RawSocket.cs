@@ -159,8 +159,8 @@ namespace ET
 				// Offset 40 is the start of the payload when both the IP and TCP headers are 20
 				// bytes long, so the first four bytes show whether this is an HTTP request or
 				// response; a shorter packet has no such bytes of its own in the buffer.
-				string sa = System.Text.Encoding.Default.GetString(buf, 40, 4);
-				if (sa == "HTTP" || sa == "GET " || sa == "POST")
+				string head = System.Text.Encoding.Default.GetString(buf, 40, 4);
+				if (head == "HTTP" || head == "GET " || head == "POST")
 				{
 					e.http = true;
 					for (int n = 0; n < Form1.al.Count; n++)
